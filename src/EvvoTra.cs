@@ -8,39 +8,28 @@ using System.IO;
 using System.Reflection;
 
 using Phoenix.Globals;
-using Phoenix.Globals.Bonus;
-using Phoenix.Globals.CashDesk;
 using Phoenix.Globals.ReceiptDocuments;
 using Phoenix.Globals.Units;
 using Phoenix.Devices.Printers;
 using Phoenix.OS.Globals;
-using Phoenix.OS.Globals.CashDesk;
 using Phoenix.OS.Globals.ServiceInterfaces;
 using static Phoenix.OS.Globals.SyncConst;
 using Phoenix.OS.CommonUnits.ControllerManagement;
 using Phoenix.OS.CommonUnits.SessionManagement;
 using Phoenix.OS.CommonUnits.Services;
 using Phoenix.OS.BCA.BCASys.ControllerManagement;
-using Phoenix.OS.BCA.BCASys.Services;
 using Phoenix.OS.BCA.BCA.Custom;
 using Phoenix.OS.BCA.BCACashDesk;
-using Phoenix.OS.BCA.BCACashDesk.Controllers;
 using Phoenix.OS.BCA.BCACashDesk.Services;
 using Phoenix.OS.BCA.BCACashDesk.VirtualKeyboard;
-using Phoenix.OS.CashDesk.CashDeskSys;
 using Phoenix.OS.CashDesk.CashDeskSys.Controllers;
 using Phoenix.OS.CashDesk.CashDeskSys.Domain;
-using Phoenix.OS.CashDesk.CashDeskSys.Services;
-using Phoenix.OS.CashDesk.Controllers;
 using Phoenix.OS.CashDesk.Controllers.ReceiptManagement;
 using Phoenix.OS.CashDesk.DeskArticlesService;
-using Phoenix.OS.CashDesk.Domain;
 using Phoenix.OS.CashDesk.Globals;
-using Phoenix.OS.CashDesk.Views;
 using Phoenix.OS.DataProviders;
 using Phoenix.OS.ProcessingCashDesk.Entities.Domain;
 using Phoenix.OS.ProcessingCashDesk.Entities.Profile;
-using Phoenix.OS.ProcessingCashDesk.Utils;
 
 namespace Phoenix.OS.CashDesk.CashDeskCustom
 {
@@ -579,7 +568,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 				return null;
 			
 			//и почистим цифры
-			baseInfo.ArtCode = baseInfo.ArtCode.Replace(baseInfo.ArtCode.Substring(prefixLen, quantifierLen), new string('0', quantifierLen));
+			baseInfo.ArtCode = baseInfo.ArtCode.Remove(prefixLen, quantifierLen).Insert(prefixLen, new string('0', quantifierLen));
 			
 			return baseInfo;
 		}

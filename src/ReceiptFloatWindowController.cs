@@ -6,7 +6,7 @@ using Phoenix.OS.CashDesk.Controllers.ReceiptManagement;
 using Phoenix.OS.CommonUnits.SessionManagement;
 using Phoenix.OS.DataProviders;
 using Phoenix.OS.Globals;
-using Phoenix.OS.Globals.SyncConst;
+using static Phoenix.OS.Globals.SyncConst;
 using Phoenix.Globals;
 using Domain = Phoenix.OS.CashDesk.CashDeskSys.Domain;
 

@@ -1,7 +1,6 @@
 using Phoenix.OS.BCA.BCAGui;
 using Phoenix.OS.BCA.BCAGui.Presenters;
 using Phoenix.OS.BCA.BCASys.PresenterManagement;
-using Phoenix.OS.Globals.Resources;
 
 namespace Phoenix.OS.CashDesk.CashDeskCustom
 {
