@@ -141,7 +141,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 					{
 						CultureStrings.CustomButtonForPaymentImageImage.Save(mS, ImageFormat.Png);
 						mS.Seek(0, SeekOrigin.Begin);
-						result = mS.GetBuffer();
+						result = mS.ToArray();
 					}
 					return true;
 				// Команда на выполнение на клиенте действия при нажатии кнопки произвольной транзакции.

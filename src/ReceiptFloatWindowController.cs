@@ -154,13 +154,20 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 
 		/// <summary>
 		/// Rows come ordered by Seq and grouped by SRecNum; a receipt counts only if it has start
-		/// and end times and no cancel event.
+		/// and end times, at least one lot and no cancel event.
 		/// </summary>
 		private string GetReceiptStatisticData()
 		{
 			IMPDataBase mpDataBase = Session.ServiceContainer.GetService<IDataBaseService>().GetOpenedConnect();
-			DataTable dataTable = mpDataBase.GetDir(SysLogBySessionDataQuery, false);
-			mpDataBase.Close();
+			DataTable dataTable;
+			try
+			{
+				dataTable = mpDataBase.GetDir(SysLogBySessionDataQuery, false);
+			}
+			finally
+			{
+				mpDataBase.Close();
+			}
 			int count = 0;
 			decimal sum = 0;
 			int currentId = 0;
@@ -174,11 +181,10 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 				// A new SRecNum closes the previous receipt before its state is reset.
 				if (currentId != n)
 				{
-					if (!hasCancel && startTime > 0 && endTime > 0)
+					if (!hasCancel && startTime > 0 && endTime > 0 && lotCount > 0)
 					{
 						count++;
-						// Time per lot: 600 ticks over 3 lots adds 200. With zero lots this
-						// divides by zero and the exception reaches the caller.
+						// Time per lot: 600 ticks over 3 lots adds 200.
 						sum += (decimal)(endTime - startTime) / lotCount; // unificate time to lot count
 					}
 					startTime = 0;
@@ -205,7 +211,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 			}
 			// The loop only closes a receipt when the next one begins, so the last receipt is
 			// closed here.
-			if (!hasCancel && startTime > 0 && endTime > 0)
+			if (!hasCancel && startTime > 0 && endTime > 0 && lotCount > 0)
 			{
 				count++;
 				sum += (decimal)(endTime - startTime) / lotCount; // unificate time to lot count
