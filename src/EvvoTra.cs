@@ -280,7 +280,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 
 			//Вычислим значение ЗовустыРазм или АвансГрнЗал
 			var zrepFieldName = string.Format("ZREPEXTSUMS");
-			var balanceHub = 0m;
+			var zrepBalance = 0m;
 			tb = localDBAccess.GetDir(GetZrepQuery(sareaId, systemId, workdayId));
 			// A missing table, no rows or no ZREPEXTSUMS column leaves the balance at 0.
 			if (tb != null && tb.Rows.Count != 0 && tb.Columns.Contains(zrepFieldName))
@@ -300,7 +300,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 							var sZrepFieldValueItem = tmpValues[0];
 							var dZrepFieldValue = 0m;
 							if (decimal.TryParse(sZrepFieldValueItem, out dZrepFieldValue))
-								balanceHub = dZrepFieldValue;
+								zrepBalance = dZrepFieldValue;
 						}
 					}
 				}
@@ -308,7 +308,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 
 			// The refund is refused only when it exceeds what the drawer should hold: the Z-report
 			// balance plus cash sales plus deposits and withdrawals for the work day.
-			if (receipt.ReceiptSum.DecimalAmount > (balanceHub + saleSum + cio))
+			if (receipt.ReceiptSum.DecimalAmount > (zrepBalance + saleSum + cio))
 			{
 				return CultureStrings.CanNotRefundBecauseHaveNotMoney;
 			}
@@ -367,7 +367,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 			// values are rewritten.
 			if (zrepQuery == null)
 			{
-				var zexSelectSql = string.Format("select * from {1} where {2}={0}{2} and {3}={0}{3} and {4}>{0}{4} order by {5} desc", 
+				var zrepSelectSql = string.Format("select * from {1} where {2}={0}{2} and {3}={0}{3} and {4}>{0}{4} order by {5} desc", 
 				                                 QueryParam.ParamsPref, ZRep.TableName, ZRep.SAreaID, ZRep.SystemID, ZRep.WorkDayID, ZRep.ZRepTime);
 
 				var param = new QueryParamCollection();
@@ -375,7 +375,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 				param.Add(new QueryParam(ZRep.TableName, ZRep.SystemID, ZRep.SystemID, systemId));
 				param.Add(new QueryParam(ZRep.TableName, ZRep.WorkDayID, ZRep.WorkDayID, prevWorkdayId));
 				
-				zrepQuery = new PrepQuery(zexSelectSql, param);
+				zrepQuery = new PrepQuery(zrepSelectSql, param);
 			}
 			else
 			{
@@ -439,18 +439,18 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 						if (prefixLen <= 0 || string.IsNullOrEmpty(barcMask))
 							continue;
 						
-						int caseSensitiveIndex = barcMask.IndexOf(':');
-						if (caseSensitiveIndex < 0)
+						int separatorIndex = barcMask.IndexOf(':');
+						if (separatorIndex < 0)
 							continue;
 						
-						string str = barcMask.Substring(0, caseSensitiveIndex)
+						string str = barcMask.Substring(0, separatorIndex)
 							.Replace("EAN13", "").Trim();
 							
 						if (!string.IsNullOrEmpty(str) && !str.Contains('A'))
 							continue;
 						
 						//будет возвращать маску после ":"
-						barcMasks.Add(new Tuple<int, string>(prefixLen, barcMask.Substring(caseSensitiveIndex + 1)));
+						barcMasks.Add(new Tuple<int, string>(prefixLen, barcMask.Substring(separatorIndex + 1)));
 					}
 				}
 				
@@ -880,13 +880,13 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 			if (extFirmsQuery == null)
 			{
 				//select {df}.* from {df} join {f} on {df}.{FirmID}={f}.{FirmID} where {df}.{SAreaID} = %{SAreaID} and {df}.{Del}=0 and {f}.{Del}=0
-				var mainFirmSqlSelect = string.Format(@"select {2}.* from {2} join {5} on {2}.{4}={5}.{6} where {2}.{3}={0}{3} and {2}.{1}=0 and {5}.{1}=0",
+				var extFirmsSqlSelect = string.Format(@"select {2}.* from {2} join {5} on {2}.{4}={5}.{6} where {2}.{3}={0}{3} and {2}.{1}=0 and {5}.{1}=0",
 					QueryParam.ParamsPref, SyncConst.DelFlagField, SyncConst.SAreaFirm.TableName, SyncConst.SAreaFirm.SAreaID, SyncConst.SAreaFirm.FirmID, SyncConst.Firm.TableName, SyncConst.Firm.FirmID);
 				
 				var param = new QueryParamCollection();
 				param.Add(new QueryParam(SyncConst.SAreaFirm.TableName, SyncConst.SAreaFirm.SAreaID, SyncConst.SAreaFirm.SAreaID, sareaId));
 					
-				extFirmsQuery = new PrepQuery(mainFirmSqlSelect, param);
+				extFirmsQuery = new PrepQuery(extFirmsSqlSelect, param);
 			}
 			else 
 			{
