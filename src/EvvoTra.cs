@@ -279,7 +279,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 			decimal cio = GetSumValue(tb);
 
 			//Вычислим значение ЗовустыРазм или АвансГрнЗал
-			var zrepFieldName = string.Format("ZREPEXTSUMS");
+			var zrepFieldName = "ZREPEXTSUMS";
 			var zrepBalance = 0m;
 			tb = localDBAccess.GetDir(GetZrepQuery(sareaId, systemId, workdayId));
 			// A missing table, no rows or no ZREPEXTSUMS column leaves the balance at 0.
@@ -297,9 +297,8 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 						var tmpValues = sZrepFieldValue.Split(',');
 						if (tmpValues != null && tmpValues.Length > 0)
 						{
-							var sZrepFieldValueItem = tmpValues[0];
 							var dZrepFieldValue = 0m;
-							if (decimal.TryParse(sZrepFieldValueItem, out dZrepFieldValue))
+							if (decimal.TryParse(tmpValues[0], out dZrepFieldValue))
 								zrepBalance = dZrepFieldValue;
 						}
 					}

@@ -138,7 +138,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 					break;
 				case Domain.ReceiptMode.Return:
 				case Domain.ReceiptMode.VozvratPas:
-					y = (int)(screenY - 180);
+					y = screenY - 180;
 					x = (screenX / 2) - 200;
 					break;
 				default:
@@ -220,8 +220,7 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 			if (count > 0)
 				average = Math.Round(sum / count, 2);
 			// Yields e.g. "K: 2, C: 150,00"; the decimal separator follows the current culture.
-			string s = string.Format("K: {0}, C: {1}", count, average.ToString("#0.00"));
-			return s;
+			return string.Format("K: {0}, C: {1}", count, average.ToString("#0.00"));
 		}
 
 		#endregion
