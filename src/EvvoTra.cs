@@ -458,11 +458,11 @@ namespace Phoenix.OS.CashDesk.CashDeskCustom
 		}
 
 		/// <summary>
-		/// Запрос, гравирующий, вагового ли товара.
+		/// Запрос, определяющий, вагового ли товара.
 		/// </summary>
 		private PrepQuery artIsPartialQuery = null;
 		/// <summary>
-		/// Запрос, гравирующий, вагового ли товара.
+		/// Запрос, определяющий, вагового ли товара.
 		/// </summary>
 		private PrepQuery ArtIsPartialQuery
 		{
